@@ -6,9 +6,7 @@ using System.Net;
 using System.Reflection;
 using System.Xml.Linq;
 using Microsoft.Devices;
-using Microsoft.Phone.Controls;
 using Microsoft.Phone.Info;
-using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -564,7 +562,9 @@ namespace WP7XNASDK
                 hPos = (int)spritePosition.X;
                 vPos = (int)spritePosition.Y;
                 Vector2 spriteNewPosition = newPosition;
+                spriteBatch.Begin();
                 spriteBatch.Draw(this.adBanner, spriteNewPosition, this.spriteColor);
+                spriteBatch.End();
             }
         }
 
