@@ -54,7 +54,7 @@ namespace WP7XNASDK.Stubs
                 body = File.ReadAllBytes(this.BannerFile(url.AbsolutePath));
                 context.Response.ContentType = "image/png";
             }
-            Console.WriteLine("AdServer: " + url + " -> " + body.Length + " bytes");
+            Console.WriteLine("AdServer: " + context.Request.RawUrl + " -> " + body.Length + " bytes");
             this.Requests.Enqueue(url);
             context.Response.ContentLength64 = body.Length;
             context.Response.OutputStream.Write(body, 0, body.Length);
