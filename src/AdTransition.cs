@@ -82,8 +82,8 @@ namespace WP7XNASDK
                 if (imageStream != null)
                 {
                     _texture = Texture2D.FromStream(gd, imageStream);
+                    imageStream.Close();
                 }
-                imageStream.Close();
             }
         }
 

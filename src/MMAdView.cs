@@ -188,6 +188,11 @@ namespace WP7XNASDK
                         webBrowserTask.Show();
                     }
                 }
+                else if (!checkMouseClick())
+                {
+                    //The press has ended, so the next press may launch the browser again.
+                    launchingBrowser = false;
+                }
             }
 
 
@@ -309,7 +314,7 @@ namespace WP7XNASDK
             }
             catch (Exception exc)
             {
-                auid = exc.Message;
+                alert(exc.Message);
             }
         }
 
@@ -489,8 +494,10 @@ namespace WP7XNASDK
                         using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("WP7XNASDK.Content.Images.480x80-Subtle.png"))
                         {
                             if (stream != null)
+                            {
                                 noAdBanner = Texture2D.FromStream(graphicsDevice, stream);
-                            stream.Close();
+                                stream.Close();
+                            }
                         }
                     }
 
@@ -562,6 +569,7 @@ namespace WP7XNASDK
                 hPos = (int)spritePosition.X;
                 vPos = (int)spritePosition.Y;
                 Vector2 spriteNewPosition = newPosition;
+                spritePosition = newPosition;
                 spriteBatch.Begin();
                 spriteBatch.Draw(this.adBanner, spriteNewPosition, this.spriteColor);
                 spriteBatch.End();
@@ -657,7 +665,7 @@ namespace WP7XNASDK
             }
             set
             {
-                _adType = (AdPlacement)(Convert.ToInt32(value));
+                _adType = (AdPlacement)Enum.Parse(typeof(AdPlacement), value);
             }
         }
         private int _adHeight;

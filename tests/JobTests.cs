@@ -169,7 +169,7 @@ namespace WP7XNASDK.Tests
         }
 
         [Fact]
-        public void PressOnTheBannerRaisesClickAndOpensTheClickAddressOnce()
+        public void EachPressOnTheBannerRaisesClickAndOpensTheClickAddressOnce()
         {
             int clicks = 0;
             TestGame game = TestGame.Play(gd =>
@@ -179,16 +179,21 @@ namespace WP7XNASDK.Tests
                 return WithBanner(view);
             }, TestGame.PressAt(new Point(180, 20), new Point(180, 20)));
 
-            Assert.Equal(1, clicks);
-            Assert.Equal(new[] { "WebBrowserTask: http://ads.mp.mydas.mobi/click?apid=example" }, BrowserLines(game));
+            // Each press is held over several frames.
+            Assert.Equal(2, clicks);
+            Assert.Equal(Enumerable.Repeat("WebBrowserTask: http://ads.mp.mydas.mobi/click?apid=example", 2), BrowserLines(game));
         }
 
         [Fact]
-        public void MoveAdDrawsTheBannerAtThePosition()
+        public void MoveAdDrawsTheBannerAtThePositionWhereItTakesPresses()
         {
-            int after = 0;
-            TestGame game = TestGame.Play(gd => WithBanner(new MMAdView(gd, Vector2.Zero, AdPlacement.BannerAdTop, false)),
-                g => g.View.BannerHeight > 0 && ++after > 2,
+            int clicks = 0;
+            TestGame game = TestGame.Play(gd =>
+            {
+                MMAdView view = new MMAdView(gd, Vector2.Zero, AdPlacement.BannerAdTop, false);
+                view.MMClick += (sender, e) => clicks++;
+                return WithBanner(view);
+            }, TestGame.PressAt(new Point(140, 320)),
                 g =>
                 {
                     g.View.MoveAd(new Vector2(40, 300));
@@ -196,6 +201,7 @@ namespace WP7XNASDK.Tests
                 });
 
             game.AssertBannerAt(40, 300);
+            Assert.Equal(1, clicks);
         }
 
         [Fact]
