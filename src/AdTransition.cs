@@ -60,7 +60,7 @@ namespace WP7XNASDK
             _position = position;
             // Per-frame duration in milliseconds, from a total animationTime in seconds. For
             // example, 2 seconds over 8 frames gives 250 ms per frame. numFrames must be nonzero.
-            _animationTime = (((double)animationTime / (double)numFrames) * 1000d);
+            _animationTime = (double)animationTime / numFrames * 1000d;
             _adPlacement = adPlacement;
             // Frames sit side by side in the sheet, so one frame is Width / numFrames wide. It is
             // centred at the top whatever position or placement was given: an 800-wide sheet of 8
@@ -136,12 +136,12 @@ namespace WP7XNASDK
                 switch (_state)
                 {
                     case TransitionState.SlidingOut:
-                        _offsetValue = _offsetValue += _offsetStep;
+                        _offsetValue += _offsetStep;
                         // The strip height is capped at the texture height. Once fully out, the
                         // event tells the caller to swap in the new banner while the strip covers
                         // the slot, then the strip slides back. A step of 5 on an 80-pixel strip
                         // takes 16 updates each way.
-                        _offsetValue = (int)MathHelper.Clamp((float)_offsetValue, 0f, (float)_texture.Height);
+                        _offsetValue = (int)MathHelper.Clamp(_offsetValue, 0f, _texture.Height);
                         if (_offsetValue >= _texture.Height)
                         {
                             _state = TransitionState.SlidingIn;

@@ -182,7 +182,7 @@ namespace WP7XNASDK
                             MMClick(this, EventArgs.Empty);
                         }
                         WebBrowserTask webBrowserTask = new WebBrowserTask();
-                        webBrowserTask.URL = (Uri.EscapeDataString(clickUrl.ToString()));
+                        webBrowserTask.URL = Uri.EscapeDataString(clickUrl.ToString());
                         alert("Launching External Browser");
                         launchingBrowser = true;
                         webBrowserTask.Show();
@@ -284,7 +284,7 @@ namespace WP7XNASDK
             //Add the current date & time in ticks to bust the cache.
             baseUrlString += "&cachebuster=" + DateTime.Now.Ticks.ToString();
 
-            alert("Calling for ad: " + baseUrlString.ToString());
+            alert("Calling for ad: " + baseUrlString);
             return baseUrlString;
         }
 
@@ -335,8 +335,7 @@ namespace WP7XNASDK
                 UriBuilder ub = new UriBuilder(Uri.EscapeUriString(url));
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ub.Uri);
 
-                var result = (IAsyncResult)request.BeginGetResponse(new
-                    AsyncCallback(XMLRespCallback), request);
+                request.BeginGetResponse(new AsyncCallback(XMLRespCallback), request);
                 alert("Fetching ad");
             }
             catch
@@ -357,8 +356,7 @@ namespace WP7XNASDK
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(imageUrl);
-                var result = (IAsyncResult)request.BeginGetResponse(new
-                    AsyncCallback(BannerRespCallback), request);
+                request.BeginGetResponse(new AsyncCallback(BannerRespCallback), request);
             }
             catch
             {
@@ -439,9 +437,8 @@ namespace WP7XNASDK
         private Boolean PixelCheck(Vector2 mousePosition)
         {
             Boolean validClick = false;
-            Vector2 point = Vector2.Zero;
+            Vector2 point = mousePosition - spritePosition;
             uint[] data = new uint[1];
-            point = mousePosition - spritePosition;
             if (adBanner != null)
             {
                 if (point.X >= 0 && point.X < adBanner.Width &&
@@ -568,10 +565,9 @@ namespace WP7XNASDK
                     hPos = (graphicsDevice.Viewport.Width - adBanner.Width) / 2;
                 hPos = (int)spritePosition.X;
                 vPos = (int)spritePosition.Y;
-                Vector2 spriteNewPosition = newPosition;
                 spritePosition = newPosition;
                 spriteBatch.Begin();
-                spriteBatch.Draw(this.adBanner, spriteNewPosition, this.spriteColor);
+                spriteBatch.Draw(this.adBanner, newPosition, this.spriteColor);
                 spriteBatch.End();
             }
         }
@@ -609,7 +605,7 @@ namespace WP7XNASDK
                     if (launchingBrowser != true)
                     {
                         WebBrowserTask webBrowserTask = new WebBrowserTask();
-                        webBrowserTask.URL = (Uri.EscapeDataString(clickUrl.ToString()));
+                        webBrowserTask.URL = Uri.EscapeDataString(clickUrl.ToString());
                         alert("Launching External Browser");
                         launchingBrowser = true;
                         webBrowserTask.Show();
