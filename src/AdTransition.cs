@@ -41,7 +41,7 @@ namespace WP7XNASDK
 
         private double _frameTime = 0;
 
-        private double _animationTime;
+        private double _frameDuration;
 
         private Rectangle _customDestRect;
 
@@ -60,7 +60,7 @@ namespace WP7XNASDK
             _position = position;
             // Per-frame duration in milliseconds, from a total animationTime in seconds. For
             // example, 2 seconds over 8 frames gives 250 ms per frame. numFrames must be nonzero.
-            _animationTime = (double)animationTime / numFrames * 1000d;
+            _frameDuration = (double)animationTime / numFrames * 1000d;
             _adPlacement = adPlacement;
             // Frames sit side by side in the sheet, so one frame is Width / numFrames wide. It is
             // centred at the top whatever position or placement was given: an 800-wide sheet of 8
@@ -109,7 +109,7 @@ namespace WP7XNASDK
                 {
                     case TransitionState.Custom:
                         _frameTime += gameTime.ElapsedGameTime.TotalMilliseconds;
-                        if (_frameTime > _animationTime)
+                        if (_frameTime > _frameDuration)
                         {
                             // Only one frame advances per update, and the surplus time is carried
                             // over rather than reset so frame timing does not drift.
@@ -122,7 +122,7 @@ namespace WP7XNASDK
                                 TransitionOpenComplete(this, null);
                             }
                             else
-                                _frameTime -= _animationTime;
+                                _frameTime -= _frameDuration;
                         }
                         break;
                     case TransitionState.Complete:

@@ -89,7 +89,7 @@ namespace WP7XNASDK
         Texture2D nextAd = null; //The next advertisement to be drawn to the screen.
         string API_KEY = "YOUR_THIRD_PARTY_API_KEY"; //Key that enables the third party tools.
         Boolean ThirdPartyToolsEnabled = false; //Boolean variable to indicate that the API_KEY is activated by the caller.
-        Vector2 adDestRect = new Vector2(0, 0); //The Destination Rectangle for the Banner Ad.
+        Vector2 adDestPosition = new Vector2(0, 0); //The Destination Position for the Banner Ad.
         Uri imageUrl = null; //The Image Url associated with the XML Response.
         Uri clickUrl = null; //The Click Url associated with the XML Response.
         Boolean debugMode = true; //Boolean value to indicate whether or not they debug messages will show.
@@ -235,9 +235,9 @@ namespace WP7XNASDK
                         break;
                 }
 
-                adDestRect.X = hPos;
-                adDestRect.Y = vPos;
-                spriteBatch.Draw(this.adBanner, adDestRect, spriteColor);
+                adDestPosition.X = hPos;
+                adDestPosition.Y = vPos;
+                spriteBatch.Draw(this.adBanner, adDestPosition, spriteColor);
             }
             if (this.transitionEnabled)
             {
@@ -292,8 +292,8 @@ namespace WP7XNASDK
         {
             try
             {
-                byte[] tmp = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId"); // Getting Device Unique Id (UDID for your device)
-                auid = Convert.ToBase64String(tmp); // Mapping Unique device Id to string
+                byte[] deviceUniqueId = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId"); // Getting Device Unique Id (UDID for your device)
+                auid = Convert.ToBase64String(deviceUniqueId); // Mapping Unique device Id to string
                 string manufacturer = DeviceExtendedProperties.GetValue("DeviceManufacturer").ToString(); // Getting Device Manufacturer />
                 firmwareVersion = DeviceExtendedProperties.GetValue("DeviceFirmwareVersion").ToString(); // Getting Device firmware version />
                 hardwareVersion = DeviceExtendedProperties.GetValue("DeviceHardwareVersion").ToString(); // Getting Device hardware version />
