@@ -11,10 +11,10 @@ using Xunit;
 namespace WP7XNASDK.Tests
 {
     /// <summary>
-    /// One test a job, through MMAdView as a game uses it. The view's first request, sent by its
+    /// Tests through MMAdView as a game uses it. The view's first request, sent by its
     /// constructor before Apid is set, gets no ad; the request after the refresh gets the banner.
     /// </summary>
-    public class JobTests
+    public class MMAdViewGameTests
     {
         private static MMAdView WithBanner(MMAdView view)
         {

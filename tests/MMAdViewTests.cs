@@ -7,9 +7,9 @@ using Xunit;
 namespace WP7XNASDK.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on.
+    /// Checks of MMAdView's settings, its request values and the press rule.
     /// </summary>
-    public class RuleTests
+    public class MMAdViewTests
     {
         [Fact]
         public void RefreshTimerIsHeldBetween15And120()
